@@ -502,7 +502,7 @@ namespace Iso14443aReader
              resive = new byte[0];
              byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(receivedData);
-            if (sendData.Length != 13)
+            if (sendData.Length != (Form1.mode == 2 ? 15 : 13))
             {
                 return false;
             }
