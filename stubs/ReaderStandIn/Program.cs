@@ -17,8 +17,8 @@ namespace ReaderStandIn
         static readonly byte[] password = new byte[4];      //每个密码标识都是 00000000
         static byte[] blocks = new byte[28 * 4];
         static bool[] locked = new bool[28];
-        static byte dsfid = 0x00, afi = 0x00;
-        static bool dsfid_locked = false, afi_locked = false;
+        static byte[] afi_dsfid = { 0x00, 0x00 };
+        static bool[] afi_dsfid_locked = new bool[2];
         static int state = Ready;
         static byte[] randum = null;
         static Random rd = new Random();
@@ -165,7 +165,7 @@ namespace ReaderStandIn
                         return null;
                     }
                 }
-                return new List<byte> { 0x00, dsfid }.Concat(uid).ToList();
+                return new List<byte> { 0x00, afi_dsfid[1] }.Concat(uid).ToList();
             }
             if (code == 0xB2 || code == 0xB3)
             {
@@ -236,32 +236,28 @@ namespace ReaderStandIn
                     return data;
                 case 0x27:
                 case 0x28:
-                    if (afi_locked)
-                    {
-                        return Error(code == 0x27 ? (byte)0x12 : (byte)0x11);
-                    }
-                    if (code == 0x27)
-                    {
-                        afi = request[p];
-                    }
-                    afi_locked = code == 0x28;
-                    return data;
                 case 0x29:
                 case 0x2A:
-                    if (dsfid_locked)
+                    //27 写 AFI，28 锁 AFI，29 写 DSFID，2A 锁 DSFID
+                    int index = (code - 0x27) / 2;
+                    bool write = (code & 1) == 1;
+                    if (afi_dsfid_locked[index])
                     {
-                        return Error(code == 0x29 ? (byte)0x12 : (byte)0x11);
+                        return Error(write ? (byte)0x12 : (byte)0x11);
                     }
-                    if (code == 0x29)
+                    if (write)
                     {
-                        dsfid = request[p];
+                        afi_dsfid[index] = request[p];
                     }
-                    dsfid_locked = code == 0x2A;
+                    else
+                    {
+                        afi_dsfid_locked[index] = true;
+                    }
                     return data;
                 case 0x2B:
                     data.Add(0x0F);
                     data.AddRange(uid);
-                    data.AddRange(new byte[] { dsfid, afi, 0x1B, 0x03, 0x01 });
+                    data.AddRange(new byte[] { afi_dsfid[1], afi_dsfid[0], 0x1B, 0x03, 0x01 });
                     return data;
                 case 0x2C:
                     int start = request[p], number = request[p + 1] + 1;
