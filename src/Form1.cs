@@ -34,6 +34,7 @@ namespace Iso14443aReader
                     _serialPort.Close();
                     _serialPort.PortName = comboBoxPort.Text;
                     _serialPort.BaudRate = 115200;
+                    _serialPort.ReadTimeout = 1000;     //读写器不回答时读超时，不挂起
                     _serialPort.Open();
                 }
                 mode = Convert.ToInt32(comboBoxMode.Text);

@@ -236,6 +236,10 @@ namespace Iso14443aReader
             do
             {
                 Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
+                {
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                }
                 resultData_end[orderquance] = event_Data[0];
                 orderquance++;
             } while (event_Data[0] != ((byte)0xEF));
@@ -791,6 +795,10 @@ namespace Iso14443aReader
             do
             {
                 Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
+                {
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                }
                 resultData_end[orderquance] = event_Data[0];
                 orderquance++;
             } while (event_Data[0] != ((byte)0xEF));
@@ -1205,6 +1213,10 @@ namespace Iso14443aReader
             do
             {
                 Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
+                {
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                }
                 resultData_end[orderquance] = event_Data[0];
                 orderquance++;
             } while (event_Data[0] != ((byte)0xEF));

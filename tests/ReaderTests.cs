@@ -1,5 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -61,6 +66,33 @@ namespace Iso14443aReader.Tests
                 Assert.EndsWith("Read_Single,ZZ05\r\n" + Record.Exception(() => Convert.ToInt32("ZZ", 16)).Message + "\r\n", log);
                 Assert.True(form.Visible);
             }
+            //读写器不回答：读超时写入日志，不挂起
+            string silent = Path.GetDirectoryName(Form1._serialPort.PortName) + "/silent";
+            Process socat = Process.Start("socat", "pty,raw,echo=0,link=" + silent + " pty,raw,echo=0");
+            try
+            {
+                while (!File.Exists(silent))
+                {
+                    Thread.Sleep(100);
+                }
+                Form1._serialPort.ReadTimeout = SerialPort.InfiniteTimeout;     //程序启动时的值
+                Task<string> run = Task.Run(() =>
+                {
+                    using (Form1 form = new Form1())
+                    {
+                        form.Show();
+                        form.comboBoxPort.Text = silent;
+                        return RunScript(form, "Beep\r\nBeep");
+                    }
+                });
+                Assert.True(run.Wait(10000));
+                Assert.Equal("Beep\r\n" + new TimeoutException().Message + "\r\n", run.Result);
+            }
+            finally
+            {
+                socat.Kill();
+                Form1._serialPort.Close();
+            }
         }
 
         [Fact]
@@ -97,6 +129,19 @@ namespace Iso14443aReader.Tests
         [Fact]
         public void Blocks_are_written_read_and_locked()
         {
+            for (int block = 0; block < 28; block++)
+            {
+                Assert.True(Run("Write_Single,02" + block.ToString("X2") + "FEFEFEFE"));
+            }
+            string all = "00" + String.Concat(Enumerable.Repeat("00FEFEFEFE", 28));
+            Assert.True(Run("Read_Mulblock,42001B"));   //转义后回复超过 256 字节
+            Assert.Equal(all, Hex(resive));
+            Assert.True(Run("DirectComd,004223001B"));
+            Assert.Equal(all, Hex(resive));
+            for (int block = 0; block < 28; block++)
+            {
+                Assert.True(Run("Write_Single,02" + block.ToString("X2") + "00000000"));
+            }
             Assert.True(Run("Write_Single,0206AABBCCDD"));
             Assert.True(Run("Read_Single,0206"));
             Assert.Equal("00AABBCCDD", Hex(resive));
