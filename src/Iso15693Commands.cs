@@ -188,7 +188,7 @@ namespace Iso14443aReader
 		#region 
 		public static bool _DirectComd(string data,ref byte[] resive)         
         {
-             String receivedData=null,status=null;
+             String sendString=null,crcstr=null;
              int orderquance=0;
              int order=Convert.ToInt32(data.Substring(2, 2), 16);
              if (order % 2 == 0)
@@ -199,31 +199,31 @@ namespace Iso14443aReader
              {
                  if (data.Substring(0, 2)=="f0")
                  {
-                     receivedData = data.Substring(4, data.Length - 4);
-                     receivedData = "FEC3" + order.ToString("X2") + receivedData + "EF";
+                     sendString = data.Substring(4, data.Length - 4);
+                     sendString = "FEC3" + order.ToString("X2") + sendString + "EF";
                  }
                  else
                  {
-                     receivedData = data.Substring(4, data.Length - 4);
-                     receivedData = "FEC2" + order.ToString("X2") + receivedData + "EF";
+                     sendString = data.Substring(4, data.Length - 4);
+                     sendString = "FEC2" + order.ToString("X2") + sendString + "EF";
                  }
              }
              else if (Form1.mode == 2)
              {
                  if (data.Substring(0, 2)=="f0")
                  {
-                     receivedData = data.Substring(4, data.Length - 4);
-                     receivedData = "FEC3" + order.ToString("X2") + receivedData + "EF";
+                     sendString = data.Substring(4, data.Length - 4);
+                     sendString = "FEC3" + order.ToString("X2") + sendString + "EF";
                  }
                  else
                  {
-                     receivedData = data.Substring(4, data.Length - 4);                     
-                     ComputeCrc15693("83c8", order.ToString("X2") + receivedData, 1+receivedData.Length/2,ref status);
-                     receivedData = "FEC3" + order.ToString("X2") + receivedData + status + "EF";
+                     sendString = data.Substring(4, data.Length - 4);                     
+                     ComputeCrc15693("83c8", order.ToString("X2") + sendString, 1+sendString.Length/2,ref crcstr);
+                     sendString = "FEC3" + order.ToString("X2") + sendString + crcstr + "EF";
                  }
              }
              byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(receivedData);
+             sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_chage(sendData);
 
@@ -276,7 +276,7 @@ namespace Iso14443aReader
 
         public static bool _Read_Single(string data,ref byte[] resive)
         {
-             String receivedData=null;
+             String sendString=null;
              int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
@@ -286,18 +286,18 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 receivedData = data.Substring(2, data.Length - 2);
-                 receivedData = "FEC2" + order.ToString("X2") + "20" + receivedData + "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 sendString = "FEC2" + order.ToString("X2") + "20" + sendString + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 receivedData = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "20" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                 receivedData = "FEC3" + order.ToString("X2") + "20" + receivedData + crcstr+ "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "20" + sendString, 2+sendString.Length/2,ref crcstr);
+                 sendString = "FEC3" + order.ToString("X2") + "20" + sendString + crcstr+ "EF";
              }
              byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(receivedData);
+             sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_chage(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -345,7 +345,7 @@ namespace Iso14443aReader
 
         public static bool _Write_Single(string data, ref byte[] resive)        
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -355,18 +355,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "21" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "21" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "21" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "21" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "21" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "21" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -414,7 +414,7 @@ namespace Iso14443aReader
 
         public static bool _Reset_to_Ready(string data,ref byte[] resive)      
         {
-             String receivedData=null;
+             String sendString=null;
              int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
@@ -424,18 +424,18 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 receivedData = data.Substring(2, data.Length - 2);
-                 receivedData = "FEC2" + order.ToString("X2") + "26" + receivedData + "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 sendString = "FEC2" + order.ToString("X2") + "26" + sendString + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 receivedData = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "26" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                 receivedData = "FEC3" + order.ToString("X2") + "26" + receivedData + crcstr + "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "26" + sendString, 2+sendString.Length/2,ref crcstr);
+                 sendString = "FEC3" + order.ToString("X2") + "26" + sendString + crcstr + "EF";
              }
              byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(receivedData);
+             sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_chage(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -483,7 +483,7 @@ namespace Iso14443aReader
 
         public static bool _Stay_Quiet(string data,ref byte[] resive)
         {
-             String receivedData=null;
+             String sendString=null;
              int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
@@ -493,19 +493,19 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 receivedData = data.Substring(2, data.Length - 2);
-                 receivedData = "FEC2" + order.ToString("X2") + "02" + receivedData + "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 sendString = "FEC2" + order.ToString("X2") + "02" + sendString + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 receivedData = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "02" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                 receivedData = "FEC3" + order.ToString("X2") + "02" + receivedData + crcstr + "EF";
+                 sendString = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "02" + sendString, 2+sendString.Length/2,ref crcstr);
+                 sendString = "FEC3" + order.ToString("X2") + "02" + sendString + crcstr + "EF";
              }
              resive = new byte[0];
              byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             if (sendData.Length != (Form1.mode == 2 ? 15 : 13))
             {
                 return false;
@@ -555,7 +555,7 @@ namespace Iso14443aReader
 
         public static bool _Inventory(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -565,18 +565,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "01" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "01" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "01" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "01" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "01" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "01" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -624,7 +624,7 @@ namespace Iso14443aReader
 
         public static bool _Select(string data,ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -634,18 +634,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "25" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "25" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "25" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "25" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "25" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "25" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -693,7 +693,7 @@ namespace Iso14443aReader
 
         public static bool _Lock_Block(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -703,18 +703,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "22" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "22" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "22" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "22" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "22" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "22" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -762,7 +762,7 @@ namespace Iso14443aReader
 
         public static bool _Read_Mulblock(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -772,18 +772,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "23" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "23" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "23" + receivedData,2+ receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "23" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "23" + sendString,2+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "23" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -835,7 +835,7 @@ namespace Iso14443aReader
 
         public static bool _Write_AFI(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -845,18 +845,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "27" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "27" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "27" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "27" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "27" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "27" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -904,7 +904,7 @@ namespace Iso14443aReader
 
         public static bool _Lock_AFI(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -914,18 +914,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "28" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "28" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "28" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "28" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "28" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "28" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -973,7 +973,7 @@ namespace Iso14443aReader
 
         public static bool _Write_DSFID(string data, ref byte[] resive)
         {
-           String receivedData=null;
+           String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -983,18 +983,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "29" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "29" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "29" + receivedData,2+ receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "29" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "29" + sendString,2+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "29" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1042,7 +1042,7 @@ namespace Iso14443aReader
 
         public static bool _Lock_DSFID(string data,ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order= Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -1052,18 +1052,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "2A" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "2A" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2A" + receivedData,2+ receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "2A" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2A" + sendString,2+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "2A" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1111,7 +1111,7 @@ namespace Iso14443aReader
 
         public static bool _Get_Sysinfo(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -1121,18 +1121,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "2B" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "2B" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2B" + receivedData,2+ receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "2B" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2B" + sendString,2+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "2B" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1180,7 +1180,7 @@ namespace Iso14443aReader
 
         public static bool _Get_Mulblock_Security(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -1190,18 +1190,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "2C" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "2C" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2C" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "2C" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2C" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "2C" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1253,7 +1253,7 @@ namespace Iso14443aReader
 
         public static bool _Get_Randum_Number(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
@@ -1263,18 +1263,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 2);
-                receivedData = "FEC2" + order.ToString("X2") + "B2" + receivedData + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                sendString = "FEC2" + order.ToString("X2") + "B2" + sendString + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "B2" + receivedData, 2+receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "B2" + receivedData + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "B2" + sendString, 2+sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "B2" + sendString + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1325,7 +1325,7 @@ namespace Iso14443aReader
 
         public static bool _Set_Password(string data, ref byte[] resive)
         {
-            String receivedData=null;
+            String sendString=null;
             int orderquance=0;
             int order = Convert.ToInt32(data.Substring(0, 2), 16);
             byte[] passward = new byte[4];
@@ -1349,18 +1349,18 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                receivedData = data.Substring(2, data.Length - 10);
-                receivedData = "FEC2" + order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(passward) + "EF";
+                sendString = data.Substring(2, data.Length - 10);
+                sendString = "FEC2" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward) + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                receivedData = data.Substring(2, data.Length - 10);
-                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(passward),6+ receivedData.Length/2,ref crcstr);
-                receivedData = "FEC3" + order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(passward) + crcstr + "EF";
+                sendString = data.Substring(2, data.Length - 10);
+                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward),6+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward) + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(receivedData);
+            sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1412,22 +1412,22 @@ namespace Iso14443aReader
         {
             
             //I0102030405,FF2000 指令类型，指令内容
-            String[] receivedData = data.Split(',');
+            String[] fields = data.Split(',');
             resive = new byte[0];
             String time="0";
-            if (receivedData.Length > 1)
+            if (fields.Length > 1)
             {
-                if (receivedData[1] != null)
+                if (fields[1] != null)
                 {
-                    time = receivedData[1];
+                    time = fields[1];
                     //输出位数不可以为奇数（出现字符错误）
-                    if (receivedData[1].Length % 2 != 0)
+                    if (fields[1].Length % 2 != 0)
                     {
-                        receivedData[1] = receivedData[1].Substring(0, receivedData[1].Length - 1) + "0" + receivedData[1].Substring(receivedData[1].Length - 1, 1);
+                        fields[1] = fields[1].Substring(0, fields[1].Length - 1) + "0" + fields[1].Substring(fields[1].Length - 1, 1);
                     }
                 }
             }
-            switch (receivedData[0])
+            switch (fields[0])
             {
                 case "ResetRF":
                     if (Iso14443aDevice._Reset())
@@ -1460,7 +1460,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "DirectComd":
-                    if (_DirectComd(receivedData[1],ref resive))
+                    if (_DirectComd(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1471,7 +1471,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Read_Single":
-                    if (_Read_Single(receivedData[1],ref resive))
+                    if (_Read_Single(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1483,7 +1483,7 @@ namespace Iso14443aReader
                     }
 					
 				case "Write_Single":
-                    if (_Write_Single(receivedData[1],ref resive))
+                    if (_Write_Single(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1495,7 +1495,7 @@ namespace Iso14443aReader
                     }
 					
 				case "Lock_Block":
-                    if (_Lock_Block(receivedData[1],ref resive))
+                    if (_Lock_Block(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1507,7 +1507,7 @@ namespace Iso14443aReader
                     }
 					
 				case "Reset_to_Ready":
-                    if (_Reset_to_Ready(receivedData[1],ref resive))
+                    if (_Reset_to_Ready(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1518,7 +1518,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Stay_Quiet":
-                    if (_Stay_Quiet(receivedData[1],ref resive))
+                    if (_Stay_Quiet(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1529,7 +1529,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Inventory":
-                    if (_Inventory(receivedData[1],ref resive))
+                    if (_Inventory(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1540,7 +1540,7 @@ namespace Iso14443aReader
                         return false;
                     }
  				case "Select":
-                    if (_Select(receivedData[1],ref resive))
+                    if (_Select(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1551,7 +1551,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Read_Mulblock":
-                    if (_Read_Mulblock(receivedData[1],ref resive))
+                    if (_Read_Mulblock(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1562,7 +1562,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Write_AFI":
-                    if (_Write_AFI(receivedData[1],ref resive))
+                    if (_Write_AFI(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1573,7 +1573,7 @@ namespace Iso14443aReader
                         return false;
                     }
  				case "Lock_AFI":
-                    if (_Lock_AFI(receivedData[1],ref resive))
+                    if (_Lock_AFI(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1584,7 +1584,7 @@ namespace Iso14443aReader
                         return false;
                     }
  				case "Write_DSFID":
-                    if (_Write_DSFID(receivedData[1],ref resive))
+                    if (_Write_DSFID(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1595,7 +1595,7 @@ namespace Iso14443aReader
                         return false;
                     }
  				case "Lock_DSFID":
-                    if (_Lock_DSFID(receivedData[1],ref resive))
+                    if (_Lock_DSFID(fields[1],ref resive))
                     {
 
                         Iso14443aDevice.data_bak = resive;
@@ -1607,7 +1607,7 @@ namespace Iso14443aReader
                         return false;
                     }
  				case "Get_Sysinfo":
-                    if (_Get_Sysinfo(receivedData[1],ref resive))
+                    if (_Get_Sysinfo(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1618,7 +1618,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Get_Mulblock_Security":
-                    if (_Get_Mulblock_Security(receivedData[1],ref resive))
+                    if (_Get_Mulblock_Security(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1629,7 +1629,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Get_Randum_Number":
-                    if (_Get_Randum_Number(receivedData[1],ref resive))
+                    if (_Get_Randum_Number(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1640,7 +1640,7 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "Set_Password":
-                    if (_Set_Password(receivedData[1],ref resive))
+                    if (_Set_Password(fields[1],ref resive))
                     {
                         Iso14443aDevice.data_bak = resive;
                         return true;
@@ -1651,7 +1651,7 @@ namespace Iso14443aReader
                         return false;
                     }
                 case "Compare3":
-                    if (Iso14443aDevice._Compare(receivedData[1]))
+                    if (Iso14443aDevice._Compare(fields[1]))
                     {
                         resive = new byte[0];
                         return true;
