@@ -8,7 +8,7 @@ namespace Iso14443aReader
     {
         public static SerialPort _serialPort = new SerialPort();
         public static int mode = 1;                 //1 读写器加 CRC (FE C2)，2 本工具算 CRC (FE C3)
-        public static string seariaPort_Data_Out = "", seariaPort_Data_In = "";
+        public static string serialPort_Data_Out = "", serialPort_Data_In = "";
         public static bool _putoutdata = false;     //已发送、未显示
         public static bool _should = true;          //false 停止脚本
         private int line_next = 0;                  //下次运行的脚本行
@@ -47,14 +47,14 @@ namespace Iso14443aReader
                         continue;
                     }
                     textBoxLog.AppendText(line + "\r\n");
-                    byte[] resive = new byte[0];
-                    Iso14443aDevice.result_bak = Iso15693Commands.Execute_command_15693(line, ref resive);
+                    byte[] received = new byte[0];
+                    Iso14443aDevice.result_bak = Iso15693Commands.Execute_command_15693(line, ref received);
                     if (_putoutdata)
                     {
-                        textBoxLog.AppendText("Send: " + seariaPort_Data_Out + "\r\nReceive: " + seariaPort_Data_In + "\r\n");
+                        textBoxLog.AppendText("Send: " + serialPort_Data_Out + "\r\nReceive: " + serialPort_Data_In + "\r\n");
                         _putoutdata = false;
                     }
-                    textBoxLog.AppendText((Iso14443aDevice.result_bak ? "OK " : "Error ") + BitConverter.ToString(resive).Replace("-", "") + "\r\n");
+                    textBoxLog.AppendText((Iso14443aDevice.result_bak ? "OK " : "Error ") + BitConverter.ToString(received).Replace("-", "") + "\r\n");
                 }
             }
             catch (Exception ex)

@@ -8,7 +8,7 @@ namespace Iso14443aReader
 {
     class Iso15693Commands
     {
-		public static byte randum1=0x00,randum2=0x00;
+		public static byte random1=0x00,random2=0x00;
         private static char[] constant4 = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' };
 		
 		#region 功能函数
@@ -78,7 +78,7 @@ namespace Iso14443aReader
             return buffer;
         }
 
-        public static byte[] transfer_chage(byte[] data)
+        public static byte[] transfer_change(byte[] data)
         {
             String s;
             StringBuilder sb = new StringBuilder(data.Length * 3);
@@ -94,7 +94,7 @@ namespace Iso14443aReader
             buffer = HexStringToByteArray(s);
             return buffer;
         }
-        public static byte[] resive_chage(byte[] data)
+        public static byte[] receive_change(byte[] data)
         {
             String s;
             StringBuilder sb = new StringBuilder(data.Length * 3);
@@ -186,7 +186,7 @@ namespace Iso14443aReader
         #endregion
 
 		#region 
-		public static bool _DirectComd(string data,ref byte[] resive)         
+		public static bool _DirectComd(string data,ref byte[] received)         
         {
              String sendString=null,crcstr=null;
              int orderquance=0;
@@ -225,10 +225,10 @@ namespace Iso14443aReader
              byte[] sendData = new byte[0x40];
              sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_chage(sendData);
+			 sendData=transfer_change(sendData);
 
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -250,31 +250,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In=ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In=ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Read_Single(string data,ref byte[] resive)
+        public static bool _Read_Single(string data,ref byte[] received)
         {
              String sendString=null;
              int orderquance=0;
@@ -299,9 +299,9 @@ namespace Iso14443aReader
              byte[] sendData = new byte[0x40];
              sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_chage(sendData);
+			 sendData=transfer_change(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -319,31 +319,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length > 8)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_Single(string data, ref byte[] resive)        
+        public static bool _Write_Single(string data, ref byte[] received)        
         {
             String sendString=null;
             int orderquance=0;
@@ -368,9 +368,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -388,31 +388,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Reset_to_Ready(string data,ref byte[] resive)      
+        public static bool _Reset_to_Ready(string data,ref byte[] received)      
         {
              String sendString=null;
              int orderquance=0;
@@ -437,9 +437,9 @@ namespace Iso14443aReader
              byte[] sendData = new byte[0x40];
              sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_chage(sendData);
+			 sendData=transfer_change(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
-             Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
              Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -457,31 +457,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Stay_Quiet(string data,ref byte[] resive)
+        public static bool _Stay_Quiet(string data,ref byte[] received)
         {
              String sendString=null;
              int orderquance=0;
@@ -503,7 +503,7 @@ namespace Iso14443aReader
                  ComputeCrc15693("83c8", order.ToString("X2") + "02" + sendString, 2+sendString.Length/2,ref crcstr);
                  sendString = "FEC3" + order.ToString("X2") + "02" + sendString + crcstr + "EF";
              }
-             resive = new byte[0];
+             received = new byte[0];
              byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             if (sendData.Length != (Form1.mode == 2 ? 15 : 13))
@@ -513,9 +513,9 @@ namespace Iso14443aReader
             else
             {
                 Form1._serialPort.DiscardInBuffer();
-				sendData=transfer_chage(sendData);
+				sendData=transfer_change(sendData);
                 Form1._serialPort.Write(sendData, 0, sendData.Length);
-                Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+                Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
                 Form1._putoutdata = true;
 
 	            byte[] event_Data = new byte[1];
@@ -533,27 +533,27 @@ namespace Iso14443aReader
 	                event_Data[orderquance] = resultData_end[orderquance];
 	            }
 				
-	            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-				event_Data=resive_chage(event_Data);
+	            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+				event_Data=receive_change(event_Data);
                 if (((event_Data[0] == ((byte)0xFE)) && (event_Data[2] == 0x10)) && (event_Data.Length == 4))
                 {
-                    resive = new byte[0];
+                    received = new byte[0];
                     return true;
                 }
                 else
                 {
-                    resive = new byte[event_Data.Length - 3];
+                    received = new byte[event_Data.Length - 3];
                     orderquance = 2;
                     for (; orderquance < event_Data.Length - 1; orderquance++)
                     {
-                        resive[orderquance - 2] = event_Data[orderquance];
+                        received[orderquance - 2] = event_Data[orderquance];
                     }
                     return false;
                 }
             }
         }
 
-        public static bool _Inventory(string data, ref byte[] resive)
+        public static bool _Inventory(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -578,9 +578,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -598,31 +598,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Select(string data,ref byte[] resive)
+        public static bool _Select(string data,ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -647,9 +647,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -667,31 +667,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_Block(string data, ref byte[] resive)
+        public static bool _Lock_Block(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -716,9 +716,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -736,31 +736,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Read_Mulblock(string data, ref byte[] resive)
+        public static bool _Read_Mulblock(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -785,9 +785,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -809,31 +809,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length > 9)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_AFI(string data, ref byte[] resive)
+        public static bool _Write_AFI(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -858,9 +858,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -878,31 +878,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_AFI(string data, ref byte[] resive)
+        public static bool _Lock_AFI(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -927,9 +927,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -947,31 +947,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_DSFID(string data, ref byte[] resive)
+        public static bool _Write_DSFID(string data, ref byte[] received)
         {
            String sendString=null;
             int orderquance=0;
@@ -996,9 +996,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1016,31 +1016,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_DSFID(string data,ref byte[] resive)
+        public static bool _Lock_DSFID(string data,ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -1065,9 +1065,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1085,31 +1085,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Sysinfo(string data, ref byte[] resive)
+        public static bool _Get_Sysinfo(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -1134,9 +1134,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1154,31 +1154,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Mulblock_Security(string data, ref byte[] resive)
+        public static bool _Get_Mulblock_Security(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -1203,9 +1203,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1227,31 +1227,31 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Randum_Number(string data, ref byte[] resive)
+        public static bool _Get_Random_Number(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
@@ -1276,9 +1276,9 @@ namespace Iso14443aReader
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1296,51 +1296,51 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length == 9)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
-                randum1 = resive[1];
-                randum2 = resive[2];
+                random1 = received[1];
+                random2 = received[2];
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Set_Password(string data, ref byte[] resive)
+        public static bool _Set_Password(string data, ref byte[] received)
         {
             String sendString=null;
             int orderquance=0;
             int order = Convert.ToInt32(data.Substring(0, 2), 16);
-            byte[] passward = new byte[4];
+            byte[] password = new byte[4];
             if (data.Substring(0, 1) == "1" | data.Substring(0, 1) == "5"| data.Substring(0, 1) == "0")
             {
-                passward = HexStringToByteArray(data.Substring(6, 8));
+                password = HexStringToByteArray(data.Substring(6, 8));
             }
             else if(data.Substring(0, 1) == "2"|data.Substring(0, 1) == "6")
             {
-                 passward = HexStringToByteArray(data.Substring(22, 8));
+                 password = HexStringToByteArray(data.Substring(22, 8));
             }
-                passward[0] = Convert.ToByte(passward[0] ^ randum1);
-                passward[1] = Convert.ToByte(passward[1] ^ randum2);
-                passward[2] = Convert.ToByte(passward[2] ^ randum1);
-                passward[3] = Convert.ToByte(passward[3] ^ randum2);
+                password[0] = Convert.ToByte(password[0] ^ random1);
+                password[1] = Convert.ToByte(password[1] ^ random2);
+                password[2] = Convert.ToByte(password[2] ^ random1);
+                password[3] = Convert.ToByte(password[3] ^ random2);
             
             if (order % 2 == 0)
             {
@@ -1350,21 +1350,21 @@ namespace Iso14443aReader
             if (Form1.mode == 1)
             {
                 sendString = data.Substring(2, data.Length - 10);
-                sendString = "FEC2" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward) + "EF";
+                sendString = "FEC2" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password) + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
                 sendString = data.Substring(2, data.Length - 10);
-                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward),6+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(passward) + crcstr + "EF";
+                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password),6+ sendString.Length/2,ref crcstr);
+                sendString = "FEC3" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password) + crcstr + "EF";
             }
             byte[] sendData = new byte[0x40];
             sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_chage(sendData);
+			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
-            Form1.seariaPort_Data_Out = ByteArrayToHexString(sendData);
+            Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
             byte[] event_Data = new byte[1];
@@ -1382,25 +1382,25 @@ namespace Iso14443aReader
                 event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.seariaPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=resive_chage(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=receive_change(event_Data);
             if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
             {
-                resive = new byte[event_Data.Length - 6];
+                received = new byte[event_Data.Length - 6];
                 orderquance = 3;
                 for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    resive[orderquance - 3] = event_Data[orderquance];
+                    received[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                resive = new byte[event_Data.Length - 3];
+                received = new byte[event_Data.Length - 3];
                 orderquance = 2;
                 for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    resive[orderquance - 2] = event_Data[orderquance];
+                    received[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
@@ -1408,12 +1408,12 @@ namespace Iso14443aReader
 
 
         #endregion
-        public static bool Execute_command_15693(String data,ref byte[] resive)
+        public static bool Execute_command_15693(String data,ref byte[] received)
         {
             
             //I0102030405,FF2000 指令类型，指令内容
             String[] fields = data.Split(',');
-            resive = new byte[0];
+            received = new byte[0];
             String time="0";
             if (fields.Length > 1)
             {
@@ -1460,200 +1460,200 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "DirectComd":
-                    if (_DirectComd(fields[1],ref resive))
+                    if (_DirectComd(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
                     else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Read_Single":
-                    if (_Read_Single(fields[1],ref resive))
+                    if (_Read_Single(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 					
 				case "Write_Single":
-                    if (_Write_Single(fields[1],ref resive))
+                    if (_Write_Single(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 					
 				case "Lock_Block":
-                    if (_Lock_Block(fields[1],ref resive))
+                    if (_Lock_Block(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 					
 				case "Reset_to_Ready":
-                    if (_Reset_to_Ready(fields[1],ref resive))
+                    if (_Reset_to_Ready(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Stay_Quiet":
-                    if (_Stay_Quiet(fields[1],ref resive))
+                    if (_Stay_Quiet(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Inventory":
-                    if (_Inventory(fields[1],ref resive))
+                    if (_Inventory(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
  				case "Select":
-                    if (_Select(fields[1],ref resive))
+                    if (_Select(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Read_Mulblock":
-                    if (_Read_Mulblock(fields[1],ref resive))
+                    if (_Read_Mulblock(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Write_AFI":
-                    if (_Write_AFI(fields[1],ref resive))
+                    if (_Write_AFI(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
  				case "Lock_AFI":
-                    if (_Lock_AFI(fields[1],ref resive))
+                    if (_Lock_AFI(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;   
+                        Iso14443aDevice.data_bak = received;   
                         return false;
                     }
  				case "Write_DSFID":
-                    if (_Write_DSFID(fields[1],ref resive))
+                    if (_Write_DSFID(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
  				case "Lock_DSFID":
-                    if (_Lock_DSFID(fields[1],ref resive))
+                    if (_Lock_DSFID(fields[1],ref received))
                     {
 
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
  				case "Get_Sysinfo":
-                    if (_Get_Sysinfo(fields[1],ref resive))
+                    if (_Get_Sysinfo(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Get_Mulblock_Security":
-                    if (_Get_Mulblock_Security(fields[1],ref resive))
+                    if (_Get_Mulblock_Security(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Get_Randum_Number":
-                    if (_Get_Randum_Number(fields[1],ref resive))
+                    if (_Get_Random_Number(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
 				case "Set_Password":
-                    if (_Set_Password(fields[1],ref resive))
+                    if (_Set_Password(fields[1],ref received))
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = resive;
+                        Iso14443aDevice.data_bak = received;
                         return false;
                     }
                 case "Compare3":
                     if (Iso14443aDevice._Compare(fields[1]))
                     {
-                        resive = new byte[0];
+                        received = new byte[0];
                         return true;
                     }
                     else
@@ -1705,7 +1705,7 @@ namespace Iso14443aReader
                 
                 default:
                     {
-						resive = new byte[2]{0xA5,0x69};
+						received = new byte[2]{0xA5,0x69};
                         return true;
                     }
             }

@@ -29,11 +29,11 @@ namespace Iso14443aReader.Tests
             Assert.True(Run("ResetRF"));
         }
 
-        static byte[] resive;
+        static byte[] received;
 
         static bool Run(string line)
         {
-            return Iso15693Commands.Execute_command_15693(line, ref resive);
+            return Iso15693Commands.Execute_command_15693(line, ref received);
         }
 
         static string Hex(byte[] data)
@@ -116,7 +116,7 @@ namespace Iso14443aReader.Tests
         public void Inventory_Stay_Quiet_and_Reset_to_Ready()
         {
             Assert.True(Run("Inventory,2600"));
-            Assert.Equal("0000" + Uid, Hex(resive));
+            Assert.Equal("0000" + Uid, Hex(received));
             Assert.True(Run("Stay_Quiet,22" + Uid));
             Assert.False(Run("Inventory,2600"));
             Assert.True(Run("Reset_to_Ready,22" + Uid));
@@ -135,22 +135,22 @@ namespace Iso14443aReader.Tests
             }
             string all = "00" + String.Concat(Enumerable.Repeat("00FEFEFEFE", 28));
             Assert.True(Run("Read_Mulblock,42001B"));   //转义后回复超过 256 字节
-            Assert.Equal(all, Hex(resive));
+            Assert.Equal(all, Hex(received));
             Assert.True(Run("DirectComd,004223001B"));
-            Assert.Equal(all, Hex(resive));
+            Assert.Equal(all, Hex(received));
             for (int block = 0; block < 28; block++)
             {
                 Assert.True(Run("Write_Single,02" + block.ToString("X2") + "00000000"));
             }
             Assert.True(Run("Write_Single,0206AABBCCDD"));
             Assert.True(Run("Read_Single,0206"));
-            Assert.Equal("00AABBCCDD", Hex(resive));
+            Assert.Equal("00AABBCCDD", Hex(received));
             Assert.True(Run("Read_Mulblock,62" + Uid + "0601"));
-            Assert.Equal("0000AABBCCDD0000000000", Hex(resive));
+            Assert.Equal("0000AABBCCDD0000000000", Hex(received));
             Assert.True(Run("Lock_Block,0208"));
             Assert.False(Run("Write_Single,020811223344"));
             Assert.True(Run("Get_Mulblock_Security,020701"));
-            Assert.Equal("000001", Hex(resive));
+            Assert.Equal("000001", Hex(received));
         }
 
         [Fact]
@@ -167,7 +167,7 @@ namespace Iso14443aReader.Tests
             Assert.True(Run("Write_AFI,0207"));
             Assert.True(Run("Write_DSFID,02FE"));
             Assert.True(Run("Get_Sysinfo,02"));
-            Assert.Equal("000F" + Uid + "FE071B0301", Hex(resive));
+            Assert.Equal("000F" + Uid + "FE071B0301", Hex(received));
             Assert.True(Run("Lock_AFI,02"));
             Assert.False(Run("Write_AFI,0208"));
             Assert.True(Run("Lock_DSFID,02"));
@@ -178,7 +178,7 @@ namespace Iso14443aReader.Tests
         public void Set_Password_after_Get_Randum_Number()
         {
             Assert.True(Run("Get_Randum_Number,0204"));
-            Assert.Equal(new[] { Iso15693Commands.randum1, Iso15693Commands.randum2 }, new[] { resive[1], resive[2] });
+            Assert.Equal(new[] { Iso15693Commands.random1, Iso15693Commands.random2 }, new[] { received[1], received[2] });
             Assert.True(Run("Set_Password,02040100000000"));
             Assert.False(Run("Set_Password,02040111111111"));
         }
@@ -187,9 +187,9 @@ namespace Iso14443aReader.Tests
         public void DirectComd_sends_a_raw_request()
         {
             Assert.True(Run("DirectComd,00022B"));
-            Assert.Equal("FEC2032BEF", Form1.seariaPort_Data_Out);
+            Assert.Equal("FEC2032BEF", Form1.serialPort_Data_Out);
             Assert.True(Run("DirectComd,f0022B1234"));
-            Assert.Equal("FEC3032B1234EF", Form1.seariaPort_Data_Out);
+            Assert.Equal("FEC3032B1234EF", Form1.serialPort_Data_Out);
         }
 
         [Fact]
@@ -197,17 +197,17 @@ namespace Iso14443aReader.Tests
         {
             Form1.mode = 2;
             Assert.True(Run("Read_Single,020"));    //奇数位补成 0200
-            Assert.Equal("FEC303200017DCEF", Form1.seariaPort_Data_Out);
+            Assert.Equal("FEC303200017DCEF", Form1.serialPort_Data_Out);
             Assert.True(Run("Stay_Quiet,22" + Uid));
         }
 
         [Fact]
         public void Reader_commands_reach_the_reader()
         {
-            Assert.Equal("FEC0EF|FEC000EF", Form1.seariaPort_Data_Out + "|" + Form1.seariaPort_Data_In);
+            Assert.Equal("FEC0EF|FEC000EF", Form1.serialPort_Data_Out + "|" + Form1.serialPort_Data_In);
             Assert.True(Run("Config_Mode"));
             Assert.True(Run("Beep"));
-            Assert.Equal("FEC1EF|FEC100EF", Form1.seariaPort_Data_Out + "|" + Form1.seariaPort_Data_In);
+            Assert.Equal("FEC1EF|FEC100EF", Form1.serialPort_Data_Out + "|" + Form1.serialPort_Data_In);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace ReaderStandIn
         static byte[] afi_dsfid = { 0x00, 0x00 };
         static bool[] afi_dsfid_locked = new bool[2];
         static int state = Ready;
-        static byte[] randum = null;
+        static byte[] random_number = null;
         static Random rd = new Random();
 
         static void Main(string[] args)
@@ -102,7 +102,7 @@ namespace ReaderStandIn
             {
                 case 0xC0:
                     state = Ready;
-                    randum = null;
+                    random_number = null;
                     return new List<byte> { command, 0x00 };
                 case 0xC1:
                     Console.WriteLine("beep");
@@ -268,13 +268,13 @@ namespace ReaderStandIn
                     data.AddRange(locked.Skip(start).Take(number).Select(l => l ? (byte)0x01 : (byte)0x00));
                     return data;
                 case 0xB2:
-                    randum = new byte[2];
-                    rd.NextBytes(randum);
-                    data.AddRange(randum);
+                    random_number = new byte[2];
+                    rd.NextBytes(random_number);
+                    data.AddRange(random_number);
                     return data;
                 case 0xB3:
                     //p 是密码标识，其后 4 字节与 r1 r2 r1 r2 异或得到密码
-                    if (randum == null || Enumerable.Range(0, 4).Any(i => (request[p + 1 + i] ^ randum[i % 2]) != password[i]))
+                    if (random_number == null || Enumerable.Range(0, 4).Any(i => (request[p + 1 + i] ^ random_number[i % 2]) != password[i]))
                     {
                         return null;
                     }
