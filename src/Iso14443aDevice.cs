@@ -17,14 +17,14 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = BitConverter.ToString(sendData).Replace("-", "");
             Form1._putoutdata = true;
 
-            List<byte> event_Data = new List<byte>();
+            List<byte> reply = new List<byte>();
             do
             {
-                event_Data.Add((byte)Form1._serialPort.ReadByte());
-            } while (event_Data[event_Data.Count - 1] != 0xEF);
-            Form1.serialPort_Data_In = BitConverter.ToString(event_Data.ToArray()).Replace("-", "");
-            byte[] reply = Iso15693Commands.receive_change(event_Data.ToArray());
-            return reply.Length == 4 && reply[2] == 0x00;
+                reply.Add((byte)Form1._serialPort.ReadByte());
+            } while (reply[reply.Count - 1] != 0xEF);
+            Form1.serialPort_Data_In = BitConverter.ToString(reply.ToArray()).Replace("-", "");
+            byte[] frame = Iso15693Commands.receive_change(reply.ToArray());
+            return frame.Length == 4 && frame[2] == 0x00;
         }
 
         //射频场关再开

@@ -9,7 +9,7 @@ namespace Iso14443aReader
     class Iso15693Commands
     {
 		public static byte random1=0x00,random2=0x00;
-        private static char[] constant4 = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' };
+        private static char[] hexDigits = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'a', 'b', 'c', 'd', 'e', 'f' };
 		
 		#region 功能函数
 
@@ -118,13 +118,13 @@ namespace Iso14443aReader
             return buffer;
         }
 
-        public static string GenerateRandomNumber4(int Length)
+        public static string GenerateRandomNumber(int Length)
         {
             StringBuilder newRandom = new StringBuilder(62);
             Random rd = new Random();
             for (int i = 0; i < Length; i++)
             {
-                newRandom.Append(constant4[rd.Next(16)]);
+                newRandom.Append(hexDigits[rd.Next(16)]);
             }
             return newRandom.ToString();
         }
@@ -159,7 +159,7 @@ namespace Iso14443aReader
         {
             byte ch;
             string crcstr;
-            string xx;
+            string reversed;
             int crcint;
             int ind = 0;
             byte[] crcbyte = new byte[2];
@@ -167,10 +167,10 @@ namespace Iso14443aReader
 
             crcint = Convert.ToInt32(crcinit, 16);
             crcstr = System.Convert.ToString(((crcint >> 8) & 0xff), 2).PadLeft(8, '0');
-            xx = change_crcint(crcstr);
+            reversed = change_crcint(crcstr);
             crcstr = System.Convert.ToString((crcint & 0xff), 2).PadLeft(8, '0');
-            xx = change_crcint(crcstr) + xx;
-            crcint = (Convert.ToInt16(xx, 16) & 0x0000ffff);
+            reversed = change_crcint(crcstr) + reversed;
+            crcint = (Convert.ToInt16(reversed, 16) & 0x0000ffff);
             while (Length > 0)
             {
                 ch = byteArray[ind];
@@ -189,7 +189,7 @@ namespace Iso14443aReader
 		public static bool _DirectComd(string data,ref byte[] received)         
         {
              String sendString=null,crcstr=null;
-             int orderquance=0;
+             int index=0;
              int order=Convert.ToInt32(data.Substring(2, 2), 16);
              if (order % 2 == 0)
              {
@@ -231,44 +231,44 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                if (orderquance == resultData_end.Length)
+                Form1._serialPort.Read(reply, 0, 1);
+                if (index == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In=ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
+            Form1.serialPort_Data_In=ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -277,7 +277,7 @@ namespace Iso14443aReader
         public static bool _Read_Single(string data,ref byte[] received)
         {
              String sendString=null;
-             int orderquance=0;
+             int index=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -304,40 +304,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length > 8)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length > 8)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -346,7 +346,7 @@ namespace Iso14443aReader
         public static bool _Write_Single(string data, ref byte[] received)        
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -373,40 +373,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -415,7 +415,7 @@ namespace Iso14443aReader
         public static bool _Reset_to_Ready(string data,ref byte[] received)      
         {
              String sendString=null;
-             int orderquance=0;
+             int index=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -442,40 +442,40 @@ namespace Iso14443aReader
              Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
              Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -484,7 +484,7 @@ namespace Iso14443aReader
         public static bool _Stay_Quiet(string data,ref byte[] received)
         {
              String sendString=null;
-             int orderquance=0;
+             int index=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -518,35 +518,35 @@ namespace Iso14443aReader
                 Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
                 Form1._putoutdata = true;
 
-	            byte[] event_Data = new byte[1];
+	            byte[] reply = new byte[1];
 	            byte[] resultData_end = new byte[256];
 	            do
 	            {
-	                Form1._serialPort.Read(event_Data, 0, 1);
-	                resultData_end[orderquance] = event_Data[0];
-	                orderquance++;
-	            } while (event_Data[0] != ((byte)0xEF));
-	            event_Data = new byte[orderquance];
-	            orderquance = 0;
-	            for (; orderquance < event_Data.Length; orderquance++)
+	                Form1._serialPort.Read(reply, 0, 1);
+	                resultData_end[index] = reply[0];
+	                index++;
+	            } while (reply[0] != ((byte)0xEF));
+	            reply = new byte[index];
+	            index = 0;
+	            for (; index < reply.Length; index++)
 	            {
-	                event_Data[orderquance] = resultData_end[orderquance];
+	                reply[index] = resultData_end[index];
 	            }
 				
-	            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-				event_Data=receive_change(event_Data);
-                if (((event_Data[0] == ((byte)0xFE)) && (event_Data[2] == 0x10)) && (event_Data.Length == 4))
+	            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+				reply=receive_change(reply);
+                if (((reply[0] == ((byte)0xFE)) && (reply[2] == 0x10)) && (reply.Length == 4))
                 {
                     received = new byte[0];
                     return true;
                 }
                 else
                 {
-                    received = new byte[event_Data.Length - 3];
-                    orderquance = 2;
-                    for (; orderquance < event_Data.Length - 1; orderquance++)
+                    received = new byte[reply.Length - 3];
+                    index = 2;
+                    for (; index < reply.Length - 1; index++)
                     {
-                        received[orderquance - 2] = event_Data[orderquance];
+                        received[index - 2] = reply[index];
                     }
                     return false;
                 }
@@ -556,7 +556,7 @@ namespace Iso14443aReader
         public static bool _Inventory(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -583,40 +583,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -625,7 +625,7 @@ namespace Iso14443aReader
         public static bool _Select(string data,ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -652,40 +652,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -694,7 +694,7 @@ namespace Iso14443aReader
         public static bool _Lock_Block(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -721,40 +721,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -763,7 +763,7 @@ namespace Iso14443aReader
         public static bool _Read_Mulblock(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -790,44 +790,44 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                if (orderquance == resultData_end.Length)
+                Form1._serialPort.Read(reply, 0, 1);
+                if (index == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length > 9)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length > 9)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -836,7 +836,7 @@ namespace Iso14443aReader
         public static bool _Write_AFI(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -863,40 +863,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -905,7 +905,7 @@ namespace Iso14443aReader
         public static bool _Lock_AFI(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -932,40 +932,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -974,7 +974,7 @@ namespace Iso14443aReader
         public static bool _Write_DSFID(string data, ref byte[] received)
         {
            String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1001,40 +1001,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -1043,7 +1043,7 @@ namespace Iso14443aReader
         public static bool _Lock_DSFID(string data,ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order= Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1070,40 +1070,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -1112,7 +1112,7 @@ namespace Iso14443aReader
         public static bool _Get_Sysinfo(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1139,40 +1139,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -1181,7 +1181,7 @@ namespace Iso14443aReader
         public static bool _Get_Mulblock_Security(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1208,44 +1208,44 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                if (orderquance == resultData_end.Length)
+                Form1._serialPort.Read(reply, 0, 1);
+                if (index == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -1254,7 +1254,7 @@ namespace Iso14443aReader
         public static bool _Get_Random_Number(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1281,31 +1281,31 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
             
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00 && event_Data.Length == 9)
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length == 9)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 random1 = received[1];
                 random2 = received[2];
@@ -1313,11 +1313,11 @@ namespace Iso14443aReader
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }
@@ -1326,7 +1326,7 @@ namespace Iso14443aReader
         public static bool _Set_Password(string data, ref byte[] received)
         {
             String sendString=null;
-            int orderquance=0;
+            int index=0;
             int order = Convert.ToInt32(data.Substring(0, 2), 16);
             byte[] password = new byte[4];
             if (data.Substring(0, 1) == "1" | data.Substring(0, 1) == "5"| data.Substring(0, 1) == "0")
@@ -1367,40 +1367,40 @@ namespace Iso14443aReader
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] event_Data = new byte[1];
+            byte[] reply = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(event_Data, 0, 1);
-                resultData_end[orderquance] = event_Data[0];
-                orderquance++;
-            } while (event_Data[0] != ((byte)0xEF));
-            event_Data = new byte[orderquance];
-            orderquance = 0;
-            for (; orderquance < event_Data.Length; orderquance++)
+                Form1._serialPort.Read(reply, 0, 1);
+                resultData_end[index] = reply[0];
+                index++;
+            } while (reply[0] != ((byte)0xEF));
+            reply = new byte[index];
+            index = 0;
+            for (; index < reply.Length; index++)
             {
-                event_Data[orderquance] = resultData_end[orderquance];
+                reply[index] = resultData_end[index];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
-			event_Data=receive_change(event_Data);
-            if (event_Data[0] == ((byte)0xFE) && event_Data[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
+			reply=receive_change(reply);
+            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
             {
-                received = new byte[event_Data.Length - 6];
-                orderquance = 3;
-                for (; orderquance < event_Data.Length - 3; orderquance++)
+                received = new byte[reply.Length - 6];
+                index = 3;
+                for (; index < reply.Length - 3; index++)
                 {
-                    received[orderquance - 3] = event_Data[orderquance];
+                    received[index - 3] = reply[index];
                 }
                 return true;
             }
             else
             {
-                received = new byte[event_Data.Length - 3];
-                orderquance = 2;
-                for (; orderquance < event_Data.Length - 1; orderquance++)
+                received = new byte[reply.Length - 3];
+                index = 2;
+                for (; index < reply.Length - 1; index++)
                 {
-                    received[orderquance - 2] = event_Data[orderquance];
+                    received[index - 2] = reply[index];
                 }
                 return false;
             }

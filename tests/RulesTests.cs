@@ -25,7 +25,7 @@ namespace Iso14443aReader.Tests
         [Fact]
         public void Random_number_has_the_asked_hex_digits()
         {
-            string s = Iso15693Commands.GenerateRandomNumber4(12);
+            string s = Iso15693Commands.GenerateRandomNumber(12);
             Assert.Equal(12, s.Length);
             Assert.True(s.All(c => "0123456789abcdef".IndexOf(c) >= 0));
         }
