@@ -23,7 +23,7 @@ namespace Iso14443aReader
             s = s.Replace("\r\n", "");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
@@ -45,9 +45,7 @@ namespace Iso14443aReader
         /// <param name="data"></param>
         private static string ByteToHexString(byte data)
         {
-            StringBuilder sb = new StringBuilder(3);
-            sb.Append(Convert.ToString(data, 16).PadLeft(2, '0').PadRight(3, ' '));
-            return sb.ToString().ToUpper();
+            return Convert.ToString(data, 16).PadLeft(2, '0').PadRight(3, ' ').ToUpper();
         }
 
         /// <summary>
@@ -57,8 +55,7 @@ namespace Iso14443aReader
         private static byte HexStringToByte(String s)
         {
             s = s.Replace(" ", "");
-            byte data = Convert.ToByte(s, 16);
-            return data;
+            return Convert.ToByte(s, 16);
         }
 
         private string ByteArrayToBinString(byte[] data)
@@ -74,7 +71,7 @@ namespace Iso14443aReader
             s = s.Replace(" ", "");
             byte[] buffer = new byte[s.Length / 8];
             for (int i = 0; i < s.Length; i += 8)
-                buffer[i / 8] = (byte)Convert.ToByte(s.Substring(i, 8), 2);
+                buffer[i / 8] = Convert.ToByte(s.Substring(i, 8), 2);
             return buffer;
         }
 
@@ -85,14 +82,12 @@ namespace Iso14443aReader
             foreach (byte b in data)
                 sb.Append(Convert.ToString(b, 16).PadLeft(2, '0').PadRight(3, ','));
             s = sb.ToString().ToUpper().Substring(3, sb.Length - 6);
-            s = s.ToString().ToUpper().Replace("FD,", "FD,01,");
+            s = s.Replace("FD,", "FD,01,");
             s = s.Replace("FE,", "FD,00,");
             s = s.Replace("EF,", "FD,02,");
             s = "FE" + s + "EF";
             s = s.Replace(",", "");
-            byte[] buffer = new byte[s.Length / 2];
-            buffer = HexStringToByteArray(s);
-            return buffer;
+            return HexStringToByteArray(s);
         }
         public static byte[] receive_change(byte[] data)
         {
@@ -113,9 +108,7 @@ namespace Iso14443aReader
                 s = sb.ToString();
             }
             s = s.Replace(",", "");
-            byte[] buffer = new byte[s.Length / 2];
-            buffer = HexStringToByteArray(s);
-            return buffer;
+            return HexStringToByteArray(s);
         }
 
         public static string GenerateRandomNumber(int Length)
@@ -222,8 +215,7 @@ namespace Iso14443aReader
                      sendString = "FEC3" + order.ToString("X2") + sendString + crcstr + "EF";
                  }
              }
-             byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_change(sendData);
 
@@ -242,7 +234,7 @@ namespace Iso14443aReader
                 }
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -252,7 +244,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In=ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
+            if (reply[0] == 0xFE && reply[2] == 0x00)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -296,8 +288,7 @@ namespace Iso14443aReader
                  ComputeCrc15693("83c8", order.ToString("X2") + "20" + sendString, 2+sendString.Length/2,ref crcstr);
                  sendString = "FEC3" + order.ToString("X2") + "20" + sendString + crcstr+ "EF";
              }
-             byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_change(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -311,7 +302,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -321,7 +312,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length > 8)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length > 8)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -365,8 +356,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "21" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "21" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -380,7 +370,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -390,7 +380,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -434,8 +424,7 @@ namespace Iso14443aReader
                  ComputeCrc15693("83c8", order.ToString("X2") + "26" + sendString, 2+sendString.Length/2,ref crcstr);
                  sendString = "FEC3" + order.ToString("X2") + "26" + sendString + crcstr + "EF";
              }
-             byte[] sendData = new byte[0x40];
-             sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(sendString);
              Form1._serialPort.DiscardInBuffer();
 			 sendData=transfer_change(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -449,7 +438,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -459,7 +448,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -504,8 +493,7 @@ namespace Iso14443aReader
                  sendString = "FEC3" + order.ToString("X2") + "02" + sendString + crcstr + "EF";
              }
              received = new byte[0];
-             byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(sendString);
             if (sendData.Length != (Form1.mode == 2 ? 15 : 13))
             {
                 return false;
@@ -525,7 +513,7 @@ namespace Iso14443aReader
 	                Form1._serialPort.Read(reply, 0, 1);
 	                resultData_end[index] = reply[0];
 	                index++;
-	            } while (reply[0] != ((byte)0xEF));
+	            } while (reply[0] != 0xEF);
 	            reply = new byte[index];
 	            index = 0;
 	            for (; index < reply.Length; index++)
@@ -535,7 +523,7 @@ namespace Iso14443aReader
 				
 	            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 				reply=receive_change(reply);
-                if (((reply[0] == ((byte)0xFE)) && (reply[2] == 0x10)) && (reply.Length == 4))
+                if (((reply[0] == 0xFE) && (reply[2] == 0x10)) && (reply.Length == 4))
                 {
                     received = new byte[0];
                     return true;
@@ -575,8 +563,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "01" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "01" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -590,7 +577,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -600,7 +587,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
+            if (reply[0] == 0xFE && reply[2] == 0x00)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -644,8 +631,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "25" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "25" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -659,7 +645,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -669,7 +655,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -713,8 +699,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "22" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "22" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -728,7 +713,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -738,7 +723,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -782,8 +767,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "23" + sendString,2+ sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "23" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -801,7 +785,7 @@ namespace Iso14443aReader
                 }
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -811,7 +795,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length > 9)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length > 9)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -855,8 +839,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "27" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "27" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -870,7 +853,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -880,7 +863,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -924,8 +907,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "28" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "28" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -939,7 +921,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -949,7 +931,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -993,8 +975,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "29" + sendString,2+ sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "29" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1008,7 +989,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1018,7 +999,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -1062,8 +1043,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "2A" + sendString,2+ sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "2A" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1077,7 +1057,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1087,7 +1067,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -1131,8 +1111,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "2B" + sendString,2+ sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "2B" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1146,7 +1125,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1156,7 +1135,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
+            if (reply[0] == 0xFE && reply[2] == 0x00)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -1200,8 +1179,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "2C" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "2C" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1219,7 +1197,7 @@ namespace Iso14443aReader
                 }
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1229,7 +1207,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
+            if (reply[0] == 0xFE && reply[2] == 0x00)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -1273,8 +1251,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "B2" + sendString, 2+sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "B2" + sendString + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1288,7 +1265,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1299,7 +1276,7 @@ namespace Iso14443aReader
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
             
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00 && reply.Length == 9)
+            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length == 9)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
@@ -1359,8 +1336,7 @@ namespace Iso14443aReader
                 ComputeCrc15693("83c8", order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password),6+ sendString.Length/2,ref crcstr);
                 sendString = "FEC3" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password) + crcstr + "EF";
             }
-            byte[] sendData = new byte[0x40];
-            sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(sendString);
             Form1._serialPort.DiscardInBuffer();
 			sendData=transfer_change(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
@@ -1374,7 +1350,7 @@ namespace Iso14443aReader
                 Form1._serialPort.Read(reply, 0, 1);
                 resultData_end[index] = reply[0];
                 index++;
-            } while (reply[0] != ((byte)0xEF));
+            } while (reply[0] != 0xEF);
             reply = new byte[index];
             index = 0;
             for (; index < reply.Length; index++)
@@ -1384,7 +1360,7 @@ namespace Iso14443aReader
 			
             Form1.serialPort_Data_In = ByteArrayToHexString(reply);
 			reply=receive_change(reply);
-            if (reply[0] == ((byte)0xFE) && reply[2] == 0x00)
+            if (reply[0] == 0xFE && reply[2] == 0x00)
             {
                 received = new byte[reply.Length - 6];
                 index = 3;
