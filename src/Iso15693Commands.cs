@@ -117,7 +117,7 @@ namespace Iso14443aReader
             Random rd = new Random();
             for (int i = 0; i < Length; i++)
             {
-                newRandom.Append(hexDigits[rd.Next(16)]);
+                newRandom.Append(hexDigits[rd.Next(hexDigits.Length)]);
             }
             return newRandom.ToString();
         }

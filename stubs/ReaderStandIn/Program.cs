@@ -195,7 +195,7 @@ namespace ReaderStandIn
                 case 0x20:
                 case 0x23:
                     int first = request[p], count = code == 0x23 ? request[p + 1] + 1 : 1;
-                    if (first + count > 28)
+                    if (first + count > locked.Length)
                     {
                         return Error(0x10);
                     }
@@ -211,7 +211,7 @@ namespace ReaderStandIn
                 case 0x21:
                 case 0x22:
                     int block = request[p];
-                    if (block >= 28)
+                    if (block >= locked.Length)
                     {
                         return Error(0x10);
                     }
@@ -261,7 +261,7 @@ namespace ReaderStandIn
                     return data;
                 case 0x2C:
                     int start = request[p], number = request[p + 1] + 1;
-                    if (start + number > 28)
+                    if (start + number > locked.Length)
                     {
                         return Error(0x10);
                     }
