@@ -47,14 +47,14 @@ namespace Iso14443aReader
                         continue;
                     }
                     textBoxLog.AppendText(line + "\r\n");
-                    byte[] received = new byte[0];
-                    Iso14443aDevice.result_bak = Iso15693Commands.Execute_command_15693(line, ref received);
+                    byte[] resive = new byte[0];
+                    Iso14443aDevice.result_bak = Iso15693Commands.Execute_command_15693(line, ref resive);
                     if (_putoutdata)
                     {
                         textBoxLog.AppendText("Send: " + serialPort_Data_Out + "\r\nReceive: " + serialPort_Data_In + "\r\n");
                         _putoutdata = false;
                     }
-                    textBoxLog.AppendText((Iso14443aDevice.result_bak ? "OK " : "Error ") + BitConverter.ToString(received).Replace("-", "") + "\r\n");
+                    textBoxLog.AppendText((Iso14443aDevice.result_bak ? "OK " : "Error ") + BitConverter.ToString(resive).Replace("-", "") + "\r\n");
                 }
             }
             catch (Exception ex)

@@ -11,20 +11,20 @@ namespace Iso14443aReader
         //发送读写器帧 FE command EF，读回复到 EF，状态字节 00 为成功
         private static bool Reader_Command(byte command)
         {
-            byte[] sendData = Iso15693Commands.transfer_change(new byte[] { 0xFE, command, 0xEF });
+            byte[] sendData = Iso15693Commands.transfer_chage(new byte[] { 0xFE, command, 0xEF });
             Form1._serialPort.DiscardInBuffer();
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = BitConverter.ToString(sendData).Replace("-", "");
             Form1._putoutdata = true;
 
-            List<byte> reply = new List<byte>();
+            List<byte> event_Data = new List<byte>();
             do
             {
-                reply.Add((byte)Form1._serialPort.ReadByte());
-            } while (reply[reply.Count - 1] != 0xEF);
-            Form1.serialPort_Data_In = BitConverter.ToString(reply.ToArray()).Replace("-", "");
-            byte[] frame = Iso15693Commands.receive_change(reply.ToArray());
-            return frame.Length == 4 && frame[2] == 0x00;
+                event_Data.Add((byte)Form1._serialPort.ReadByte());
+            } while (event_Data[event_Data.Count - 1] != 0xEF);
+            Form1.serialPort_Data_In = BitConverter.ToString(event_Data.ToArray()).Replace("-", "");
+            byte[] reply = Iso15693Commands.resive_chage(event_Data.ToArray());
+            return reply.Length == 4 && reply[2] == 0x00;
         }
 
         //射频场关再开

@@ -75,7 +75,7 @@ namespace Iso14443aReader
             return buffer;
         }
 
-        public static byte[] transfer_change(byte[] data)
+        public static byte[] transfer_chage(byte[] data)
         {
             String s;
             StringBuilder sb = new StringBuilder(data.Length * 3);
@@ -89,7 +89,7 @@ namespace Iso14443aReader
             s = s.Replace(",", "");
             return HexStringToByteArray(s);
         }
-        public static byte[] receive_change(byte[] data)
+        public static byte[] resive_chage(byte[] data)
         {
             String s;
             StringBuilder sb = new StringBuilder(data.Length * 3);
@@ -179,10 +179,10 @@ namespace Iso14443aReader
         #endregion
 
 		#region 
-		public static bool _DirectComd(string data,ref byte[] received)         
+		public static bool _DirectComd(string data,ref byte[] resive)         
         {
-             String sendString=null,crcstr=null;
-             int index=0;
+             String receivedData=null,crcstr=null;
+             int orderquance=0;
              int order=Convert.ToInt32(data.Substring(2, 2), 16);
              if (order % 2 == 0)
              {
@@ -192,84 +192,84 @@ namespace Iso14443aReader
              {
                  if (data.Substring(0, 2)=="f0")
                  {
-                     sendString = data.Substring(4, data.Length - 4);
-                     sendString = "FEC3" + order.ToString("X2") + sendString + "EF";
+                     receivedData = data.Substring(4, data.Length - 4);
+                     receivedData = "FEC3" + order.ToString("X2") + receivedData + "EF";
                  }
                  else
                  {
-                     sendString = data.Substring(4, data.Length - 4);
-                     sendString = "FEC2" + order.ToString("X2") + sendString + "EF";
+                     receivedData = data.Substring(4, data.Length - 4);
+                     receivedData = "FEC2" + order.ToString("X2") + receivedData + "EF";
                  }
              }
              else if (Form1.mode == 2)
              {
                  if (data.Substring(0, 2)=="f0")
                  {
-                     sendString = data.Substring(4, data.Length - 4);
-                     sendString = "FEC3" + order.ToString("X2") + sendString + "EF";
+                     receivedData = data.Substring(4, data.Length - 4);
+                     receivedData = "FEC3" + order.ToString("X2") + receivedData + "EF";
                  }
                  else
                  {
-                     sendString = data.Substring(4, data.Length - 4);                     
-                     ComputeCrc15693("83c8", order.ToString("X2") + sendString, 1+sendString.Length/2,ref crcstr);
-                     sendString = "FEC3" + order.ToString("X2") + sendString + crcstr + "EF";
+                     receivedData = data.Substring(4, data.Length - 4);                     
+                     ComputeCrc15693("83c8", order.ToString("X2") + receivedData, 1+receivedData.Length/2,ref crcstr);
+                     receivedData = "FEC3" + order.ToString("X2") + receivedData + crcstr + "EF";
                  }
              }
-             byte[] sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(receivedData);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_change(sendData);
+			 sendData=transfer_chage(sendData);
 
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                if (index == resultData_end.Length)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In=ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00)
+            Form1.serialPort_Data_In=ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Read_Single(string data,ref byte[] received)
+        public static bool _Read_Single(string data,ref byte[] resive)
         {
-             String sendString=null;
-             int index=0;
+             String receivedData=null;
+             int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -278,66 +278,66 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 sendString = data.Substring(2, data.Length - 2);
-                 sendString = "FEC2" + order.ToString("X2") + "20" + sendString + "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 receivedData = "FEC2" + order.ToString("X2") + "20" + receivedData + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 sendString = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "20" + sendString, 2+sendString.Length/2,ref crcstr);
-                 sendString = "FEC3" + order.ToString("X2") + "20" + sendString + crcstr+ "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "20" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                 receivedData = "FEC3" + order.ToString("X2") + "20" + receivedData + crcstr+ "EF";
              }
-             byte[] sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(receivedData);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_change(sendData);
+			 sendData=transfer_chage(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length > 8)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data.Length > 8)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_Single(string data, ref byte[] received)        
+        public static bool _Write_Single(string data, ref byte[] resive)        
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -346,66 +346,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "21" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "21" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "21" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "21" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "21" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "21" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Reset_to_Ready(string data,ref byte[] received)      
+        public static bool _Reset_to_Ready(string data,ref byte[] resive)      
         {
-             String sendString=null;
-             int index=0;
+             String receivedData=null;
+             int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -414,66 +414,66 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 sendString = data.Substring(2, data.Length - 2);
-                 sendString = "FEC2" + order.ToString("X2") + "26" + sendString + "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 receivedData = "FEC2" + order.ToString("X2") + "26" + receivedData + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 sendString = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "26" + sendString, 2+sendString.Length/2,ref crcstr);
-                 sendString = "FEC3" + order.ToString("X2") + "26" + sendString + crcstr + "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "26" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                 receivedData = "FEC3" + order.ToString("X2") + "26" + receivedData + crcstr + "EF";
              }
-             byte[] sendData = HexStringToByteArray(sendString);
+             byte[] sendData = HexStringToByteArray(receivedData);
              Form1._serialPort.DiscardInBuffer();
-			 sendData=transfer_change(sendData);
+			 sendData=transfer_chage(sendData);
              Form1._serialPort.Write(sendData, 0, sendData.Length);
              Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
              Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Stay_Quiet(string data,ref byte[] received)
+        public static bool _Stay_Quiet(string data,ref byte[] resive)
         {
-             String sendString=null;
-             int index=0;
+             String receivedData=null;
+             int orderquance=0;
              int order=Convert.ToInt32(data.Substring(0, 2), 16);
              if (order % 2 == 0)
              {
@@ -482,18 +482,18 @@ namespace Iso14443aReader
              
              if (Form1.mode == 1)
              {
-                 sendString = data.Substring(2, data.Length - 2);
-                 sendString = "FEC2" + order.ToString("X2") + "02" + sendString + "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 receivedData = "FEC2" + order.ToString("X2") + "02" + receivedData + "EF";
              }
              else if (Form1.mode == 2)
              {
                  String crcstr=null;
-                 sendString = data.Substring(2, data.Length - 2);
-                 ComputeCrc15693("83c8", order.ToString("X2") + "02" + sendString, 2+sendString.Length/2,ref crcstr);
-                 sendString = "FEC3" + order.ToString("X2") + "02" + sendString + crcstr + "EF";
+                 receivedData = data.Substring(2, data.Length - 2);
+                 ComputeCrc15693("83c8", order.ToString("X2") + "02" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                 receivedData = "FEC3" + order.ToString("X2") + "02" + receivedData + crcstr + "EF";
              }
-             received = new byte[0];
-             byte[] sendData = HexStringToByteArray(sendString);
+             resive = new byte[0];
+             byte[] sendData = HexStringToByteArray(receivedData);
             if (sendData.Length != (Form1.mode == 2 ? 15 : 13))
             {
                 return false;
@@ -501,50 +501,50 @@ namespace Iso14443aReader
             else
             {
                 Form1._serialPort.DiscardInBuffer();
-				sendData=transfer_change(sendData);
+				sendData=transfer_chage(sendData);
                 Form1._serialPort.Write(sendData, 0, sendData.Length);
                 Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
                 Form1._putoutdata = true;
 
-	            byte[] reply = new byte[1];
+	            byte[] event_Data = new byte[1];
 	            byte[] resultData_end = new byte[256];
 	            do
 	            {
-	                Form1._serialPort.Read(reply, 0, 1);
-	                resultData_end[index] = reply[0];
-	                index++;
-	            } while (reply[0] != 0xEF);
-	            reply = new byte[index];
-	            index = 0;
-	            for (; index < reply.Length; index++)
+	                Form1._serialPort.Read(event_Data, 0, 1);
+	                resultData_end[orderquance] = event_Data[0];
+	                orderquance++;
+	            } while (event_Data[0] != 0xEF);
+	            event_Data = new byte[orderquance];
+	            orderquance = 0;
+	            for (; orderquance < event_Data.Length; orderquance++)
 	            {
-	                reply[index] = resultData_end[index];
+	                event_Data[orderquance] = resultData_end[orderquance];
 	            }
 				
-	            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-				reply=receive_change(reply);
-                if (((reply[0] == 0xFE) && (reply[2] == 0x10)) && (reply.Length == 4))
+	            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+				event_Data=resive_chage(event_Data);
+                if (((event_Data[0] == 0xFE) && (event_Data[2] == 0x10)) && (event_Data.Length == 4))
                 {
-                    received = new byte[0];
+                    resive = new byte[0];
                     return true;
                 }
                 else
                 {
-                    received = new byte[reply.Length - 3];
-                    index = 2;
-                    for (; index < reply.Length - 1; index++)
+                    resive = new byte[event_Data.Length - 3];
+                    orderquance = 2;
+                    for (; orderquance < event_Data.Length - 1; orderquance++)
                     {
-                        received[index - 2] = reply[index];
+                        resive[orderquance - 2] = event_Data[orderquance];
                     }
                     return false;
                 }
             }
         }
 
-        public static bool _Inventory(string data, ref byte[] received)
+        public static bool _Inventory(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -553,66 +553,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "01" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "01" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "01" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "01" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "01" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "01" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Select(string data,ref byte[] received)
+        public static bool _Select(string data,ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -621,66 +621,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "25" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "25" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "25" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "25" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "25" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "25" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_Block(string data, ref byte[] received)
+        public static bool _Lock_Block(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -689,66 +689,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "22" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "22" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "22" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "22" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "22" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "22" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Read_Mulblock(string data, ref byte[] received)
+        public static bool _Read_Mulblock(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -757,70 +757,70 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "23" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "23" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "23" + sendString,2+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "23" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "23" + receivedData,2+ receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "23" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                if (index == resultData_end.Length)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length > 9)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data.Length > 9)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_AFI(string data, ref byte[] received)
+        public static bool _Write_AFI(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -829,66 +829,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "27" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "27" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "27" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "27" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "27" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "27" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_AFI(string data, ref byte[] received)
+        public static bool _Lock_AFI(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -897,66 +897,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "28" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "28" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "28" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "28" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "28" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "28" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Write_DSFID(string data, ref byte[] received)
+        public static bool _Write_DSFID(string data, ref byte[] resive)
         {
-           String sendString=null;
-            int index=0;
+           String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -965,66 +965,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "29" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "29" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "29" + sendString,2+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "29" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "29" + receivedData,2+ receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "29" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Lock_DSFID(string data,ref byte[] received)
+        public static bool _Lock_DSFID(string data,ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order= Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1033,66 +1033,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "2A" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "2A" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2A" + sendString,2+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "2A" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2A" + receivedData,2+ receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "2A" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply[3] == 0x00 && reply.Length == 7)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data[3] == 0x00 && event_Data.Length == 7)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Sysinfo(string data, ref byte[] received)
+        public static bool _Get_Sysinfo(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1101,66 +1101,66 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "2B" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "2B" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2B" + sendString,2+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "2B" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2B" + receivedData,2+ receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "2B" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Mulblock_Security(string data, ref byte[] received)
+        public static bool _Get_Mulblock_Security(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1169,70 +1169,70 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "2C" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "2C" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "2C" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "2C" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "2C" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "2C" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                if (index == resultData_end.Length)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                if (orderquance == resultData_end.Length)
                 {
-                    Array.Resize(ref resultData_end, index * 2);    //多块回复可超过 256 字节
+                    Array.Resize(ref resultData_end, orderquance * 2);    //多块回复可超过 256 字节
                 }
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Get_Random_Number(string data, ref byte[] received)
+        public static bool _Get_Random_Number(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order=Convert.ToInt32(data.Substring(0, 2), 16);
             if (order % 2 == 0)
             {
@@ -1241,69 +1241,69 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 2);
-                sendString = "FEC2" + order.ToString("X2") + "B2" + sendString + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                receivedData = "FEC2" + order.ToString("X2") + "B2" + receivedData + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 2);
-                ComputeCrc15693("83c8", order.ToString("X2") + "B2" + sendString, 2+sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "B2" + sendString + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 2);
+                ComputeCrc15693("83c8", order.ToString("X2") + "B2" + receivedData, 2+receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "B2" + receivedData + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
             
-            if (reply[0] == 0xFE && reply[2] == 0x00 && reply.Length == 9)
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00 && event_Data.Length == 9)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
-                random1 = received[1];
-                random2 = received[2];
+                random1 = resive[1];
+                random2 = resive[2];
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
         }
 
-        public static bool _Set_Password(string data, ref byte[] received)
+        public static bool _Set_Password(string data, ref byte[] resive)
         {
-            String sendString=null;
-            int index=0;
+            String receivedData=null;
+            int orderquance=0;
             int order = Convert.ToInt32(data.Substring(0, 2), 16);
             byte[] password = new byte[4];
             if (data.Substring(0, 1) == "1" | data.Substring(0, 1) == "5"| data.Substring(0, 1) == "0")
@@ -1326,57 +1326,57 @@ namespace Iso14443aReader
             
             if (Form1.mode == 1)
             {
-                sendString = data.Substring(2, data.Length - 10);
-                sendString = "FEC2" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password) + "EF";
+                receivedData = data.Substring(2, data.Length - 10);
+                receivedData = "FEC2" + order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(password) + "EF";
             }
             else if (Form1.mode == 2)
             {
                 String crcstr=null;
-                sendString = data.Substring(2, data.Length - 10);
-                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password),6+ sendString.Length/2,ref crcstr);
-                sendString = "FEC3" + order.ToString("X2") + "B3" + sendString + ByteArrayToHexString(password) + crcstr + "EF";
+                receivedData = data.Substring(2, data.Length - 10);
+                ComputeCrc15693("83c8", order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(password),6+ receivedData.Length/2,ref crcstr);
+                receivedData = "FEC3" + order.ToString("X2") + "B3" + receivedData + ByteArrayToHexString(password) + crcstr + "EF";
             }
-            byte[] sendData = HexStringToByteArray(sendString);
+            byte[] sendData = HexStringToByteArray(receivedData);
             Form1._serialPort.DiscardInBuffer();
-			sendData=transfer_change(sendData);
+			sendData=transfer_chage(sendData);
             Form1._serialPort.Write(sendData, 0, sendData.Length);
             Form1.serialPort_Data_Out = ByteArrayToHexString(sendData);
             Form1._putoutdata = true;
 
-            byte[] reply = new byte[1];
+            byte[] event_Data = new byte[1];
             byte[] resultData_end = new byte[256];
             do
             {
-                Form1._serialPort.Read(reply, 0, 1);
-                resultData_end[index] = reply[0];
-                index++;
-            } while (reply[0] != 0xEF);
-            reply = new byte[index];
-            index = 0;
-            for (; index < reply.Length; index++)
+                Form1._serialPort.Read(event_Data, 0, 1);
+                resultData_end[orderquance] = event_Data[0];
+                orderquance++;
+            } while (event_Data[0] != 0xEF);
+            event_Data = new byte[orderquance];
+            orderquance = 0;
+            for (; orderquance < event_Data.Length; orderquance++)
             {
-                reply[index] = resultData_end[index];
+                event_Data[orderquance] = resultData_end[orderquance];
             }
 			
-            Form1.serialPort_Data_In = ByteArrayToHexString(reply);
-			reply=receive_change(reply);
-            if (reply[0] == 0xFE && reply[2] == 0x00)
+            Form1.serialPort_Data_In = ByteArrayToHexString(event_Data);
+			event_Data=resive_chage(event_Data);
+            if (event_Data[0] == 0xFE && event_Data[2] == 0x00)
             {
-                received = new byte[reply.Length - 6];
-                index = 3;
-                for (; index < reply.Length - 3; index++)
+                resive = new byte[event_Data.Length - 6];
+                orderquance = 3;
+                for (; orderquance < event_Data.Length - 3; orderquance++)
                 {
-                    received[index - 3] = reply[index];
+                    resive[orderquance - 3] = event_Data[orderquance];
                 }
                 return true;
             }
             else
             {
-                received = new byte[reply.Length - 3];
-                index = 2;
-                for (; index < reply.Length - 1; index++)
+                resive = new byte[event_Data.Length - 3];
+                orderquance = 2;
+                for (; orderquance < event_Data.Length - 1; orderquance++)
                 {
-                    received[index - 2] = reply[index];
+                    resive[orderquance - 2] = event_Data[orderquance];
                 }
                 return false;
             }
@@ -1384,26 +1384,26 @@ namespace Iso14443aReader
 
 
         #endregion
-        public static bool Execute_command_15693(String data,ref byte[] received)
+        public static bool Execute_command_15693(String data,ref byte[] resive)
         {
             
             //I0102030405,FF2000 指令类型，指令内容
-            String[] fields = data.Split(',');
-            received = new byte[0];
+            String[] receivedData = data.Split(',');
+            resive = new byte[0];
             String time="0";
-            if (fields.Length > 1)
+            if (receivedData.Length > 1)
             {
-                if (fields[1] != null)
+                if (receivedData[1] != null)
                 {
-                    time = fields[1];
+                    time = receivedData[1];
                     //输出位数不可以为奇数（出现字符错误）
-                    if (fields[1].Length % 2 != 0)
+                    if (receivedData[1].Length % 2 != 0)
                     {
-                        fields[1] = fields[1].Substring(0, fields[1].Length - 1) + "0" + fields[1].Substring(fields[1].Length - 1, 1);
+                        receivedData[1] = receivedData[1].Substring(0, receivedData[1].Length - 1) + "0" + receivedData[1].Substring(receivedData[1].Length - 1, 1);
                     }
                 }
             }
-            switch (fields[0])
+            switch (receivedData[0])
             {
                 case "ResetRF":
                     if (Iso14443aDevice._Reset())
@@ -1436,200 +1436,200 @@ namespace Iso14443aReader
                         return false;
                     }
 				case "DirectComd":
-                    if (_DirectComd(fields[1],ref received))
+                    if (_DirectComd(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
                     else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Read_Single":
-                    if (_Read_Single(fields[1],ref received))
+                    if (_Read_Single(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 					
 				case "Write_Single":
-                    if (_Write_Single(fields[1],ref received))
+                    if (_Write_Single(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 					
 				case "Lock_Block":
-                    if (_Lock_Block(fields[1],ref received))
+                    if (_Lock_Block(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 					
 				case "Reset_to_Ready":
-                    if (_Reset_to_Ready(fields[1],ref received))
+                    if (_Reset_to_Ready(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Stay_Quiet":
-                    if (_Stay_Quiet(fields[1],ref received))
+                    if (_Stay_Quiet(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Inventory":
-                    if (_Inventory(fields[1],ref received))
+                    if (_Inventory(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
  				case "Select":
-                    if (_Select(fields[1],ref received))
+                    if (_Select(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Read_Mulblock":
-                    if (_Read_Mulblock(fields[1],ref received))
+                    if (_Read_Mulblock(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Write_AFI":
-                    if (_Write_AFI(fields[1],ref received))
+                    if (_Write_AFI(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
  				case "Lock_AFI":
-                    if (_Lock_AFI(fields[1],ref received))
+                    if (_Lock_AFI(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;   
+                        Iso14443aDevice.data_bak = resive;   
                         return false;
                     }
  				case "Write_DSFID":
-                    if (_Write_DSFID(fields[1],ref received))
+                    if (_Write_DSFID(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
  				case "Lock_DSFID":
-                    if (_Lock_DSFID(fields[1],ref received))
+                    if (_Lock_DSFID(receivedData[1],ref resive))
                     {
 
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
  				case "Get_Sysinfo":
-                    if (_Get_Sysinfo(fields[1],ref received))
+                    if (_Get_Sysinfo(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Get_Mulblock_Security":
-                    if (_Get_Mulblock_Security(fields[1],ref received))
+                    if (_Get_Mulblock_Security(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Get_Randum_Number":
-                    if (_Get_Random_Number(fields[1],ref received))
+                    if (_Get_Random_Number(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
 				case "Set_Password":
-                    if (_Set_Password(fields[1],ref received))
+                    if (_Set_Password(receivedData[1],ref resive))
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return true;
                     }
 					else
                     {
-                        Iso14443aDevice.data_bak = received;
+                        Iso14443aDevice.data_bak = resive;
                         return false;
                     }
                 case "Compare3":
-                    if (Iso14443aDevice._Compare(fields[1]))
+                    if (Iso14443aDevice._Compare(receivedData[1]))
                     {
-                        received = new byte[0];
+                        resive = new byte[0];
                         return true;
                     }
                     else
@@ -1681,7 +1681,7 @@ namespace Iso14443aReader
                 
                 default:
                     {
-						received = new byte[2]{0xA5,0x69};
+						resive = new byte[2]{0xA5,0x69};
                         return true;
                     }
             }

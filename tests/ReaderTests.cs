@@ -29,11 +29,11 @@ namespace Iso14443aReader.Tests
             Assert.True(Run("ResetRF"));
         }
 
-        static byte[] received;
+        static byte[] resive;
 
         static bool Run(string line)
         {
-            return Iso15693Commands.Execute_command_15693(line, ref received);
+            return Iso15693Commands.Execute_command_15693(line, ref resive);
         }
 
         static string Hex(byte[] data)
@@ -116,7 +116,7 @@ namespace Iso14443aReader.Tests
         public void Inventory_Stay_Quiet_and_Reset_to_Ready()
         {
             Assert.True(Run("Inventory,2600"));
-            Assert.Equal("0000" + Uid, Hex(received));
+            Assert.Equal("0000" + Uid, Hex(resive));
             Assert.True(Run("Stay_Quiet,22" + Uid));
             Assert.False(Run("Inventory,2600"));
             Assert.True(Run("Reset_to_Ready,22" + Uid));
@@ -135,22 +135,22 @@ namespace Iso14443aReader.Tests
             }
             string all = "00" + String.Concat(Enumerable.Repeat("00FEFEFEFE", 28));
             Assert.True(Run("Read_Mulblock,42001B"));   //转义后回复超过 256 字节
-            Assert.Equal(all, Hex(received));
+            Assert.Equal(all, Hex(resive));
             Assert.True(Run("DirectComd,004223001B"));
-            Assert.Equal(all, Hex(received));
+            Assert.Equal(all, Hex(resive));
             for (int block = 0; block < 28; block++)
             {
                 Assert.True(Run("Write_Single,02" + block.ToString("X2") + "00000000"));
             }
             Assert.True(Run("Write_Single,0206AABBCCDD"));
             Assert.True(Run("Read_Single,0206"));
-            Assert.Equal("00AABBCCDD", Hex(received));
+            Assert.Equal("00AABBCCDD", Hex(resive));
             Assert.True(Run("Read_Mulblock,62" + Uid + "0601"));
-            Assert.Equal("0000AABBCCDD0000000000", Hex(received));
+            Assert.Equal("0000AABBCCDD0000000000", Hex(resive));
             Assert.True(Run("Lock_Block,0208"));
             Assert.False(Run("Write_Single,020811223344"));
             Assert.True(Run("Get_Mulblock_Security,020701"));
-            Assert.Equal("000001", Hex(received));
+            Assert.Equal("000001", Hex(resive));
         }
 
         [Fact]
@@ -167,7 +167,7 @@ namespace Iso14443aReader.Tests
             Assert.True(Run("Write_AFI,0207"));
             Assert.True(Run("Write_DSFID,02FE"));
             Assert.True(Run("Get_Sysinfo,02"));
-            Assert.Equal("000F" + Uid + "FE071B0301", Hex(received));
+            Assert.Equal("000F" + Uid + "FE071B0301", Hex(resive));
             Assert.True(Run("Lock_AFI,02"));
             Assert.False(Run("Write_AFI,0208"));
             Assert.True(Run("Lock_DSFID,02"));
@@ -178,7 +178,7 @@ namespace Iso14443aReader.Tests
         public void Set_Password_after_Get_Randum_Number()
         {
             Assert.True(Run("Get_Randum_Number,0204"));
-            Assert.Equal(new[] { Iso15693Commands.random1, Iso15693Commands.random2 }, new[] { received[1], received[2] });
+            Assert.Equal(new[] { Iso15693Commands.random1, Iso15693Commands.random2 }, new[] { resive[1], resive[2] });
             Assert.True(Run("Set_Password,02040100000000"));
             Assert.False(Run("Set_Password,02040111111111"));
         }

@@ -9,9 +9,9 @@ namespace Iso14443aReader.Tests
         public void Escaped_frame_goes_out_and_comes_back_whole()
         {
             byte[] frame = { 0xFE, 0xC2, 0xFD, 0xFE, 0xEF, 0x01, 0xEF };
-            byte[] sent = Iso15693Commands.transfer_change(frame);
+            byte[] sent = Iso15693Commands.transfer_chage(frame);
             Assert.Equal(new byte[] { 0xFE, 0xC2, 0xFD, 0x01, 0xFD, 0x00, 0xFD, 0x02, 0x01, 0xEF }, sent);
-            Assert.Equal(frame, Iso15693Commands.receive_change(sent));
+            Assert.Equal(frame, Iso15693Commands.resive_chage(sent));
         }
 
         [Fact]
